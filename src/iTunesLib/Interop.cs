@@ -1,0 +1,218 @@
+#region
+
+using System;
+using System.Runtime.InteropServices;
+
+using Guid = System.Guid;
+
+#endregion
+
+namespace iTunesLib {
+	/// <summary>
+	/// These interfaces are embedded interop types; the GUIDs and DispIds must match the player's
+	/// type library exactly, or calls bind to the wrong member or fail.
+	/// </summary>
+	[Guid("00D7FE99-7868-4CC7-AD9E-ACFD70D09566")]
+	[ComImport]
+	[TypeIdentifier]
+	public interface IITFileOrCDTrack : IITTrack, IITObject {
+		/// <summary>
+		/// Both get and set share one DispId, as COM property accessors do. Setting it moves the
+		/// track to a new file path.
+		/// </summary>
+		string Location {
+			[DispId(1610874880)]
+			[return: MarshalAs(UnmanagedType.BStr)]
+			get;
+
+			[DispId(1610874880)]
+			[param: In]
+			[param: MarshalAs(UnmanagedType.BStr)]
+			set;
+		}
+	}
+
+	[Guid("53AE1704-491C-4289-94A0-958815675A3D")]
+	[TypeIdentifier]
+	[ComImport]
+	public interface IITLibraryPlaylist : IITPlaylist, IITObject {
+		IITTrackCollection Tracks {
+			[DispId(1610809358)]
+			[return: MarshalAs(UnmanagedType.Interface)]
+			get;
+		}
+
+		/// <summary>
+		/// Returns a status object whose InProgress turns false when the asynchronous add
+		/// completes; it can be null when the add is not started.
+		/// </summary>
+		[DispId(1610874880)]
+		[return: MarshalAs(UnmanagedType.Interface)]
+		IITOperationStatus AddFile([In][MarshalAs(UnmanagedType.BStr)] string filePath);
+	}
+
+	[Guid("206479C9-FE32-4F9B-A18A-475AC939B479")]
+	[ComImport]
+	[TypeIdentifier]
+	public interface IITOperationStatus {
+		bool InProgress {
+			[DispId(1610743808)]
+			get;
+		}
+	}
+
+	[TypeIdentifier]
+	[Guid("3D5E072F-2A77-4B17-9E73-E03B77CCCCA9")]
+	[ComImport]
+	public interface IITPlaylist : IITObject {
+		string Name {
+			[DispId(1610743809)]
+			[return: MarshalAs(UnmanagedType.BStr)]
+			get;
+
+			[DispId(1610743809)]
+			[param: In]
+			[param: MarshalAs(UnmanagedType.BStr)]
+			set;
+		}
+
+		/// <summary>
+		/// Compared against IDs typed on the command line by DeletePlaylist and printed by
+		/// ShowPlaylists.
+		/// </summary>
+		int playlistID {
+			[DispId(1610743813)]
+			get;
+		}
+
+		[DispId(1610809344)]
+		void Delete();
+
+		IITTrackCollection Tracks {
+			[DispId(1610809358)]
+			[return: MarshalAs(UnmanagedType.Interface)]
+			get;
+		}
+	}
+
+	[TypeIdentifier]
+	[Guid("FF194254-909D-4437-9C50-3AAC2AE6305C")]
+	[ComImport]
+	public interface IITPlaylistCollection : System.Collections.IEnumerable {
+		int Count {
+			[DispId(1610743808)]
+			get;
+		}
+
+		/// <summary>
+		/// Index is 1-based, as the enumeration loops use it.
+		/// </summary>
+		IITPlaylist this[[In] int Index] {
+			[DispId(0)]
+			[return: MarshalAs(UnmanagedType.Interface)]
+			get;
+		}
+	}
+
+	[Guid("4CB0915D-1E54-4727-BAF3-CE6CC9A225A1")]
+	[TypeIdentifier]
+	[ComImport]
+	public interface IITTrack : IITObject {
+		string Name {
+			[DispId(1610743809)]
+			[return: MarshalAs(UnmanagedType.BStr)]
+			get;
+
+			[DispId(1610743809)]
+			[param: In]
+			[param: MarshalAs(UnmanagedType.BStr)]
+			set;
+		}
+
+		/// <summary>
+		/// The ID printed by the show commands and accepted by play and delete.
+		/// </summary>
+		int TrackDatabaseID {
+			[DispId(1610743815)]
+			get;
+		}
+
+		[DispId(1610809344)]
+		void Delete();
+
+		[DispId(1610809345)]
+		void Play();
+
+		ITTrackKind Kind {
+			[DispId(1610809347)]
+			get;
+		}
+
+		string Album {
+			[DispId(1610809349)]
+			[return: MarshalAs(UnmanagedType.BStr)]
+			get;
+
+			[DispId(1610809349)]
+			[param: In]
+			[param: MarshalAs(UnmanagedType.BStr)]
+			set;
+		}
+
+		string Artist {
+			[DispId(1610809351)]
+			[return: MarshalAs(UnmanagedType.BStr)]
+			get;
+
+			[DispId(1610809351)]
+			[param: In]
+			[param: MarshalAs(UnmanagedType.BStr)]
+			set;
+		}
+
+		/// <summary>
+		/// Length in whole seconds.
+		/// </summary>
+		int Duration {
+			[DispId(1610809367)]
+			get;
+		}
+
+		int Rating {
+			[DispId(1610809385)]
+			get;
+
+			[DispId(1610809385)]
+			[param: In]
+			set;
+		}
+
+		int Year {
+			[DispId(1610809398)]
+			get;
+
+			[DispId(1610809398)]
+			[param: In]
+			set;
+		}
+	}
+
+	[TypeIdentifier]
+	[Guid("755D76F1-6B85-4CE4-8F5F-F88D9743DCD8")]
+	[ComImport]
+	public interface IITTrackCollection : System.Collections.IEnumerable {
+		int Count {
+			[DispId(1610743808)]
+			get;
+		}
+
+		/// <summary>
+		/// Index is 1-based, running from 1 to Count.
+		/// </summary>
+		IITTrack this[[In] int Index] {
+			[DispId(0)]
+			[return: MarshalAs(UnmanagedType.Interface)]
+			get;
+		}
+	}
+}

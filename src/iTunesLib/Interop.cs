@@ -51,6 +51,12 @@ namespace iTunesLib {
 		IITOperationStatus AddFile([In][MarshalAs(UnmanagedType.BStr)] string filePath);
 	}
 
+	[Guid("9FAB0E27-70D7-4E3A-9965-B0C8B8869BB6")]
+	[TypeIdentifier]
+	[ComImport]
+	public interface IITObject {
+	}
+
 	[Guid("206479C9-FE32-4F9B-A18A-475AC939B479")]
 	[ComImport]
 	[TypeIdentifier]
@@ -109,6 +115,17 @@ namespace iTunesLib {
 		/// </summary>
 		IITPlaylist this[[In] int Index] {
 			[DispId(0)]
+			[return: MarshalAs(UnmanagedType.Interface)]
+			get;
+		}
+	}
+
+	[Guid("AEC1C4D3-AEF1-4255-B892-3E3D13ADFDF9")]
+	[TypeIdentifier]
+	[ComImport]
+	public interface IITSource : IITObject {
+		IITPlaylistCollection Playlists {
+			[DispId(1610809347)]
 			[return: MarshalAs(UnmanagedType.Interface)]
 			get;
 		}
@@ -214,5 +231,71 @@ namespace iTunesLib {
 			[return: MarshalAs(UnmanagedType.Interface)]
 			get;
 		}
+	}
+
+	[Guid("9DD6680B-3EDC-40DB-A771-E6FE4832E34A")]
+	[TypeIdentifier]
+	[ComImport]
+	public interface IiTunes {
+		[DispId(1610743808)]
+		void BackTrack();
+
+		[DispId(1610743810)]
+		void NextTrack();
+
+		[DispId(1610743811)]
+		void Pause();
+
+		[DispId(1610743814)]
+		void PlayPause();
+
+		[DispId(1610743818)]
+		void Stop();
+
+		IITSource LibrarySource {
+			[DispId(1610743861)]
+			[return: MarshalAs(UnmanagedType.Interface)]
+			get;
+		}
+
+		IITLibraryPlaylist LibraryPlaylist {
+			[DispId(1610743862)]
+			[return: MarshalAs(UnmanagedType.Interface)]
+			get;
+		}
+
+		/// <summary>
+		/// Null when no track is targeted.
+		/// </summary>
+		IITTrack CurrentTrack {
+			[DispId(1610743863)]
+			[return: MarshalAs(UnmanagedType.Interface)]
+			get;
+		}
+
+		string LibraryXMLPath {
+			[DispId(1610743888)]
+			[return: MarshalAs(UnmanagedType.BStr)]
+			get;
+		}
+	}
+
+	/// <summary>
+	/// The coclass interface that Program creates by the player's class ID.
+	/// </summary>
+	[Guid("9DD6680B-3EDC-40DB-A771-E6FE4832E34A")]
+	[TypeIdentifier]
+	[ComImport]
+	public interface iTunesApp : IiTunes {
+	}
+
+	[TypeIdentifier("9E93C96F-CF0D-43F6-8BA8-B807A3370712", "iTunesLib.ITTrackKind")]
+	public enum ITTrackKind {
+		ITTrackKindUnknown = 0,
+		ITTrackKindFile = 1,
+		ITTrackKindCD = 2,
+		ITTrackKindURL = 3,
+		ITTrackKindDevice = 4,
+		ITTrackKindSharedLibrary = 5
 	}
 }

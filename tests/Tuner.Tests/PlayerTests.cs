@@ -1,0 +1,122 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+
+using Xunit;
+
+namespace Tuner.Tests {
+	/// <summary>
+	/// The commands that drive the player, each run on the library that Run.WithLibrary writes.
+	/// </summary>
+	public class PlayerTests {
+		const String TRACK_101 = "101:Björk|Debut|Ära|1993|4:05|80";
+		const String TRACK_102 = "102:Nobody|Lost|Gone|2001|1:01|20";
+
+		/// <summary>
+		/// The targeted track and the play state, as the player keeps them in the library file.
+		/// </summary>
+		static String PlayerState(Run run) {
+			var text = File.ReadAllText(run.Library);
+			return Regex.Match(text, @"Player Track ID</key>\s*<integer>(\d+)").Groups[1].Value + " " +
+			       Regex.Match(text, @"Player State</key>\s*<string>(\w+)").Groups[1].Value;
+		}
+
+		[Fact]
+		public void ShowTracksListsFileTracks() {
+			var output = new Run().WithLibrary().Tuner("", "show", "tracks");
+
+			Assert.EndsWith("\n" + TRACK_101 + "\n" + TRACK_102 + "\n", output);
+			Assert.DoesNotContain("103:", output);
+		}
+
+		[Fact]
+		public void ShowLocationsFallsBackToTheXmlMapForAMissingFile() {
+			var run = new Run().WithLibrary();
+
+			var output = run.Tuner("", "show", "locations");
+
+			Assert.Contains("\n101:" + run.Home + "/m/a.mp3\n", output);
+			Assert.Contains("\n102:file://" + run.Home + "/gone/c.mp3\n", output);
+			Assert.DoesNotContain("E:  ", output);
+		}
+
+		[Fact]
+		public void ShowPlaylistsGivesIdNameAndCount() {
+			var output = new Run().WithLibrary().Tuner("", "show", "playlists");
+
+			Assert.EndsWith("\n1:Library|3\n7:Mix|2\n", output);
+		}
+
+		[Fact]
+		public void PlayerCommandsChangeTheKeptState() {
+			var run = new Run().WithLibrary();
+
+			Assert.EndsWith("E:  Unable to retrieve current track.\n", run.Tuner("", "show", "current"));
+			Assert.EndsWith("E:  Command failed.\n", run.Tuner("", "play", "x"));
+
+			run.Tuner("", "play", "102");
+			Assert.Equal("102 Playing", PlayerState(run));
+			Assert.EndsWith("\n" + TRACK_102 + "\n", run.Tuner("", "show", "current"));
+
+			run.Tuner("", "pause");
+			Assert.Equal("102 Paused", PlayerState(run));
+			run.Tuner("", "playpause");
+			Assert.Equal("102 Playing", PlayerState(run));
+			run.Tuner("", "stop");
+			Assert.Equal("102 Stopped", PlayerState(run));
+			run.Tuner("", "prev");
+			Assert.Equal("101 Stopped", PlayerState(run));
+			run.Tuner("", "next");
+			Assert.Equal("102 Stopped", PlayerState(run));
+		}
+
+		[Fact]
+		public void ReplaceMovesPresentAndMissingFiles() {
+			var run = new Run().WithLibrary();
+			Directory.CreateDirectory(Path.Combine(run.Home, "n"));
+			File.WriteAllText(Path.Combine(run.Home, "n", "a.mp3"), "a");
+			File.WriteAllText(Path.Combine(run.Home, "n", "c.mp3"), "c");
+
+			var output = run.Tuner("", "/y", "replace", "/m/", "/n/") + run.Tuner("", "/y", "replace", "/gone/", "/n/");
+
+			Assert.Contains("Replacing file://" + run.Home + "/gone/c.mp3 ==> " + run.Home.Replace('/', '\\') + "\\n\\c.mp3\n", output);
+			Assert.DoesNotContain("E:  ", output);
+			output = run.Tuner("", "show", "locations");
+			Assert.Contains("\n101:" + run.Home + "/n/a.mp3\n", output);
+			Assert.Contains("\n102:" + run.Home + "/n/c.mp3\n", output);
+		}
+
+		[Fact]
+		public void ReplaceWithNoSuchFileIsInvalid() {
+			var run = new Run().WithLibrary();
+			var library = File.ReadAllText(run.Library);
+
+			var output = run.Tuner("", "/y", "replace", "/m/", "/nowhere/");
+
+			Assert.EndsWith("E:  New location is invalid.\n", output);
+			Assert.Equal(library, File.ReadAllText(run.Library));
+		}
+
+		[Fact]
+		public void DeleteTrackRemovesItEverywhere() {
+			var run = new Run().WithLibrary();
+
+			Assert.Contains("Deleting 101:Björk|Debut|Ära\n", run.Tuner("", "/y", "delete", "track", "101"));
+
+			Assert.EndsWith("\n" + TRACK_102 + "\n", run.Tuner("", "show", "tracks"));
+			Assert.EndsWith("\n1:Library|2\n7:Mix|1\n", run.Tuner("", "show", "playlists"));
+		}
+
+		[Fact]
+		public void DeletePlaylistAsksFirst() {
+			var run = new Run().WithLibrary();
+			var library = File.ReadAllText(run.Library);
+
+			Assert.Contains("Deleting 7:Mix|2\nProceed (Y/N)?", run.Tuner("n", "delete", "playlist", "7"));
+			Assert.Equal(library, File.ReadAllText(run.Library));
+
+			run.Tuner("", "/y", "delete", "playlist", "7");
+			Assert.EndsWith("\n1:Library|3\n", run.Tuner("", "show", "playlists"));
+		}
+	}
+}

@@ -165,8 +165,8 @@ namespace Tuner {
 
 		/// <summary>
 		/// Calls processor once per library track until it returns false. The library collection is
-		/// 1-based, so the index runs from 1 to Count inclusive. Count is read once before the
-		/// loop, so tracks deleted by the processor can shift later indexes.
+		/// 1-based, so the index runs from 1 to Count inclusive. A track the processor deletes
+		/// shifts the later ones down, so the index then stays and Count drops by one.
 		/// </summary>
 		void ProcessTracks(Func<IITTrack, String[], bool> processor, String[] arguments) {
 			try {
@@ -192,11 +192,16 @@ namespace Tuner {
 
 				// A failure in processor escapes to the outer catch and ends the whole
 				// enumeration.
-				for (int trackCount = trackCollection.Count, index = 1; index <= trackCount; ++index) {
+				for (int trackCount = trackCollection.Count, index = 1; index <= trackCount;) {
 					var track = trackCollection[index];
 
 					if (!processor(track, arguments))
 						break;
+
+					if (trackCollection.Count < trackCount)
+						--trackCount;
+					else
+						++index;
 				}
 			}
 			catch (Exception) {
@@ -871,6 +876,10 @@ namespace Tuner {
 
 				case "next":
 					Forward();
+					return;
+
+				case "current":
+					ShowCurrentTrack();
 					return;
 			}
 

@@ -57,6 +57,7 @@ namespace Tuner.Tests {
 			run.Tuner("", "play", "102");
 			Assert.Equal("102 Playing", PlayerState(run));
 			Assert.EndsWith("\n" + TRACK_102 + "\n", run.Tuner("", "show", "current"));
+			Assert.EndsWith("\n" + TRACK_102 + "\n", run.Tuner("", "current"));
 
 			run.Tuner("", "pause");
 			Assert.Equal("102 Paused", PlayerState(run));
@@ -98,13 +99,14 @@ namespace Tuner.Tests {
 		}
 
 		[Fact]
-		public void DeleteTrackRemovesItEverywhere() {
+		public void DeleteTrackRemovesNeighboursEverywhere() {
 			var run = new Run().WithLibrary();
 
-			Assert.Contains("Deleting 101:Björk|Debut|Ära\n", run.Tuner("", "/y", "delete", "track", "101"));
+			var output = run.Tuner("", "/y", "delete", "track", "101", "102");
 
-			Assert.EndsWith("\n" + TRACK_102 + "\n", run.Tuner("", "show", "tracks"));
-			Assert.EndsWith("\n1:Library|2\n7:Mix|1\n", run.Tuner("", "show", "playlists"));
+			Assert.EndsWith("\nDeleting 101:Björk|Debut|Ära\nDeleting 102:Nobody|Lost|Gone\n", output);
+			Assert.EndsWith("I:  Creating iTunesApp object...\n", run.Tuner("", "show", "tracks"));
+			Assert.EndsWith("\n1:Library|1\n7:Mix|0\n", run.Tuner("", "show", "playlists"));
 		}
 
 		[Fact]

@@ -254,11 +254,12 @@ namespace Tuner {
 						if (fileName.EndsWith("."))
 							continue;
 
-						// cFileName holds only the bare name, so the directory part of filespec is
-						// put back in front. With filespec "C:\Music\*.mp3" and a match "a.mp3",
-						// the result is "C:\Music\a.mp3".
-						if (filespec.LastIndexOf('\\') != -1) {
-							fileName = filespec.Substring(0, filespec.LastIndexOf('\\')) + '\\' + fileName;
+						// cFileName holds only the bare name, so the directory part of filespec, up
+						// to its last backslash or slash, is put back in front. With filespec
+						// "C:\Music\*.mp3" and a match "a.mp3", the result is "C:\Music\a.mp3".
+						var separator = filespec.LastIndexOfAny(new[] { '\\', '/' });
+						if (separator != -1) {
+							fileName = filespec.Substring(0, separator + 1) + fileName;
 						}
 
 						fileName = Path.GetFullPath(fileName);

@@ -247,8 +247,33 @@ namespace iTunes {
 			_player.Save();
 		}
 
+		/// <summary>
+		/// Adds an existing audio file as a File track named after it, with the next free Track ID;
+		/// returns null for anything else.
+		/// </summary>
 		public IITOperationStatus AddFile(String filePath) {
-			return null;
+			var path = filePath.Replace('\\', '/');
+			if (!File.Exists(path) ||
+			    Array.IndexOf(new[] { ".mp3", ".m4a", ".aac", ".wav", ".aif", ".aiff" }, Path.GetExtension(path).ToLower()) == -1)
+				return null;
+
+			var id = (_player.Tracks.Select(track => track.TrackDatabaseID).DefaultIfEmpty(0).Max() + 1).ToString();
+			_player.TrackDicts.AppendChild(_dict.OwnerDocument.CreateElement("key")).InnerText = id;
+			var dict = _player.TrackDicts.AppendChild(_dict.OwnerDocument.CreateElement("dict"));
+			Player.Set(dict, "Track ID", "integer", id);
+			Player.Set(dict, "Name", "string", Path.GetFileNameWithoutExtension(path));
+			Player.Set(dict, "Track Type", "string", "File");
+			new Track(_player, dict).Location = path;
+			return new OperationStatus();
+		}
+	}
+
+	/// <summary>
+	/// An add that has finished.
+	/// </summary>
+	public class OperationStatus : IITOperationStatus {
+		public bool InProgress {
+			get { return false; }
 		}
 	}
 

@@ -109,6 +109,36 @@ namespace Tuner.Tests {
 			Assert.EndsWith("\n1:Library|1\n7:Mix|0\n", run.Tuner("", "show", "playlists"));
 		}
 
+		static Run WithFiles(params String[] names) {
+			var run = new Run();
+			Directory.CreateDirectory(Path.Combine(run.Home, "m"));
+			foreach (var name in names)
+				File.WriteAllText(Path.Combine(run.Home, "m", name), name);
+			return run;
+		}
+
+		[Fact]
+		public void AddFolderAddsItsAudioFiles() {
+			var run = WithFiles("a.mp3", "b.wav", "notes.txt");
+			var m = run.Home + "/m/";
+
+			var output = run.Tuner("", "add", "m");
+
+			Assert.EndsWith("\nI:  Added " + m + "a.mp3\nI:  Added " + m + "b.wav\nE:  Unable to add " + m + "notes.txt\n", output);
+			Assert.EndsWith("\n1:" + m + "a.mp3\n2:" + m + "b.wav\n", run.Tuner("", "show", "locations"));
+		}
+
+		[Fact]
+		public void AddPatternAndNamesWrittenWithSlashes() {
+			var run = WithFiles("a.mp3", "b.mp3", "c.wav");
+			var m = run.Home + "/m/";
+
+			var output = run.Tuner("", "add", "m/*.mp3") + run.Tuner("", "add", "m/c.wav", "m/a.mp3");
+
+			Assert.EndsWith("\nI:  Added " + m + "a.mp3\nI:  Added " + m + "b.mp3\n" +
+			                "I:  Creating iTunesApp object...\nI:  Added " + m + "c.wav\nI:  Added " + m + "a.mp3\n", output);
+		}
+
 		[Fact]
 		public void DeletePlaylistAsksFirst() {
 			var run = new Run().WithLibrary();

@@ -233,10 +233,15 @@ namespace iTunes {
 		/// </summary>
 		public IITTrackCollection Tracks {
 			get {
-				return new TrackCollection(() => IsLibrary ? _player.Tracks
-					: (Player.Value(_dict, "Playlist Items") ?? _dict).SelectNodes("dict").Cast<XmlNode>()
-					.Select(item => _player.Tracks.FirstOrDefault(track => track.TrackDatabaseID == Player.Integer(item, "Track ID")))
-					.Where(track => track != null).ToList());
+				return new TrackCollection(() => {
+					var tracks = _player.Tracks;
+					if (IsLibrary)
+						return tracks;
+					// A playlist with no Playlist Items has no dict inside its own.
+					return (Player.Value(_dict, "Playlist Items") ?? _dict).SelectNodes("dict").Cast<XmlNode>()
+						.Select(item => tracks.FirstOrDefault(track => track.TrackDatabaseID == Player.Integer(item, "Track ID")))
+						.Where(track => track != null).ToList();
+				});
 			}
 		}
 

@@ -354,9 +354,10 @@ namespace iTunes {
 				return path != null && File.Exists(path) ? path : null;
 			}
 			set {
-				if (value == null || !File.Exists(value.Replace('\\', '/')))
+				var path = value == null ? null : value.Replace('\\', '/');
+				if (path == null || !File.Exists(path))
 					throw new ArgumentException("No such file: " + value);
-				Set("Location", "string", new Uri(Path.GetFullPath(value.Replace('\\', '/'))).AbsoluteUri);
+				Set("Location", "string", new Uri(Path.GetFullPath(path)).AbsoluteUri);
 			}
 		}
 

@@ -409,7 +409,12 @@ namespace Tuner {
 		/// </summary>
 		void DeletePlaylist(String[] arguments) {
 			for (int index = 1; index < arguments.Count(); ++index) {
-				var playlistID = Int32.Parse(arguments[index]);
+				Int32 playlistID;
+
+				if (!Int32.TryParse(arguments[index], out playlistID)) {
+					ShowError("Invalid argument.");
+					continue;
+				}
 
 				IITPlaylistCollection playlistCollection;
 

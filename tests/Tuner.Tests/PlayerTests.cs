@@ -147,7 +147,8 @@ namespace Tuner.Tests {
 			Assert.Contains("Deleting 7:Mix|2\nProceed (Y/N)?", run.Tuner("n", "delete", "playlist", "7"));
 			Assert.Equal(library, File.ReadAllText(run.Library));
 
-			run.Tuner("", "/y", "delete", "playlist", "7");
+			// A non-numeric ID is reported and the IDs after it are still deleted.
+			Assert.EndsWith("E:  Invalid argument.\nDeleting 7:Mix|2\n", run.Tuner("", "/y", "delete", "playlist", "x", "7"));
 			Assert.EndsWith("\n1:Library|3\n", run.Tuner("", "show", "playlists"));
 		}
 	}

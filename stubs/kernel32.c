@@ -1,8 +1,8 @@
 /*
- * Stand-in for the file search of Windows' kernel32.dll: FindFirstFileEx and FindNextFile, as
- * Program declares them (UTF-16 strings). It searches the real folder: backslashes and slashes
- * both separate, * and ? are Windows' case-insensitive wildcards ("*.*" matches every name), and
- * the matches come in name order.
+ * Stand-in for the file search of Windows' kernel32.dll: FindFirstFileEx, FindNextFile and
+ * FindClose, as Program declares them (UTF-16 strings). It searches the real folder: backslashes
+ * and slashes both separate, * and ? are Windows' case-insensitive wildcards ("*.*" matches every
+ * name), and the matches come in name order.
  */
 #include <ctype.h>
 #include <dirent.h>
@@ -104,4 +104,13 @@ void *FindFirstFileEx(const uint16_t *fileName, int infoLevel, WIN32_FIND_DATA *
 	qsort(search->names, search->count, sizeof *search->names, by_name);
 	FindNextFile(search, data);
 	return search;
+}
+
+int FindClose(void *handle) {
+	Search *search = handle;
+	while (search->count)
+		free(search->names[--search->count]);
+	free(search->names);
+	free(search);
+	return 1;
 }

@@ -73,6 +73,9 @@ namespace Tuner {
 			out WIN32_FIND_DATA lpFindFileData
 		);
 
+		[DllImport("kernel32")]
+		internal static extern Boolean FindClose(IntPtr hFindFile);
+
 		#endregion
 
 		// Commands...
@@ -268,6 +271,8 @@ namespace Tuner {
 						if (fileCount == 255)
 							break;
 					} while (FindNextFile(hFile, out fd));
+
+					FindClose(hFile);
 				}
 
 				;

@@ -51,9 +51,9 @@ namespace Tuner {
 			public Int32 nFileSizeLow;
 			public UInt32 dwReserved0;
 			public UInt32 dwReserved1;
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_PATH)]
 			public String cFileName;
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 14)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = MAX_ALTERNATE)]
 			public String cAlternate;
 		}
 

@@ -275,8 +275,6 @@ namespace Tuner {
 					FindClose(hFile);
 				}
 
-				;
-
 				for (int index = 0; index < fileCount; ++index) {
 					var path = files[index];
 
@@ -794,8 +792,6 @@ namespace Tuner {
 			if (command == null)
 				return false;
 
-			;
-
 			return true;
 		}
 
@@ -931,7 +927,6 @@ namespace Tuner {
 			                  "\n                    previous track.");
 			Console.WriteLine("    Next          - skips to the next track.");
 
-			;
 			Console.WriteLine();
 		}
 

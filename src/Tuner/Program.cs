@@ -244,9 +244,8 @@ namespace Tuner {
 
 				WIN32_FIND_DATA fd;
 
-				var findLevel = FINDEX_INFO_LEVELS.FindExInfoStandard;
-
-				var hFile = FindFirstFileEx(filespec, findLevel, out fd, FINDEX_SEARCH_OPS.NameMatch, IntPtr.Zero, 0);
+				var hFile = FindFirstFileEx(filespec, FINDEX_INFO_LEVELS.FindExInfoStandard, out fd, FINDEX_SEARCH_OPS.NameMatch,
+				                            IntPtr.Zero, 0);
 
 				if (hFile != (IntPtr)INVALID_HANDLE_VALUE) {
 					do {
@@ -477,10 +476,10 @@ namespace Tuner {
 				// When the player returns no location, the value read from the XML library is used
 				// instead. That map is filled only when LoadiTunesLibrary ran first, as it does
 				// for "show locations".
-				var location = @file.Location;
+				var location = file.Location;
 
-				if (@location != null) {
-					Console.WriteLine(track.TrackDatabaseID + ":" + @location);
+				if (location != null) {
+					Console.WriteLine(track.TrackDatabaseID + ":" + location);
 				}
 				else {
 					var location2 = "";
@@ -513,9 +512,9 @@ namespace Tuner {
 					return true;
 				}
 
-				var sourceURL = @file.Location;
+				var sourceURL = file.Location;
 
-				if (@sourceURL == null) {
+				if (sourceURL == null) {
 					if (!_trackMap.TryGetValue(track.TrackDatabaseID, out sourceURL)) {
 						ShowError(String.Format("No location for {0}|{1}|{2}", track.Artist, track.Album, track.Name));
 						return true;

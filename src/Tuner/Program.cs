@@ -428,9 +428,9 @@ namespace Tuner {
 					break;
 				}
 
-				for (int playlistCount = playlistCollection.Count, index2 = 1; index2 <= playlistCount; ++index2) {
+				for (int playlistCount = playlistCollection.Count, position = 1; position <= playlistCount; ++position) {
 					try {
-						var playlist = playlistCollection[index2];
+						var playlist = playlistCollection[position];
 
 						if (playlist.playlistID == playlistID) {
 							Console.WriteLine("Deleting {0}:{1}|{2}", playlistID, playlist.Name, playlist.Tracks.Count);
@@ -482,9 +482,9 @@ namespace Tuner {
 					Console.WriteLine(track.TrackDatabaseID + ":" + location);
 				}
 				else {
-					var location2 = "";
-					if (_trackMap.TryGetValue(track.TrackDatabaseID, out location2)) {
-						Console.WriteLine(track.TrackDatabaseID + ":" + location2);
+					String mappedLocation;
+					if (_trackMap.TryGetValue(track.TrackDatabaseID, out mappedLocation)) {
+						Console.WriteLine(track.TrackDatabaseID + ":" + mappedLocation);
 					}
 					else {
 						ShowError(String.Format("No location for {0}:{1}|{2}|{3}", track.TrackDatabaseID, track.Artist,

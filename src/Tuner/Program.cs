@@ -7,8 +7,6 @@ using System.Xml;
 
 using iTunesLib;
 
-using FileAttributes = System.IO.FileAttributes;
-
 namespace Tuner {
 	class Program {
 		// From various Win32 structures.

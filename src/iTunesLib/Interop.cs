@@ -1,11 +1,5 @@
-#region
-
 using System;
 using System.Runtime.InteropServices;
-
-using Guid = System.Guid;
-
-#endregion
 
 namespace iTunesLib {
 	/// <summary>
